@@ -1,0 +1,12 @@
+namespace CutPlanner.Optimization;
+
+/// <summary>Selects how inventory fills are chosen.</summary>
+public enum FillStrategy
+{
+    /// <summary>Uses the first useful feasible fill type.</summary>
+    FirstFit = 0,
+    /// <summary>
+    /// Chooses the fill by knapsack selection rather than first feasible type.
+    /// </summary>
+    Knapsack = 1
+}
