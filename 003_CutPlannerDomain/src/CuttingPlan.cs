@@ -66,18 +66,6 @@ public sealed record CutLayout
         string.Join(',', parts.Select(p => $"{p.Part.Length.Millimetres}:{p.Part.Label}"));
 }
 
-public enum UnplacedReason
-{
-    /// <summary>Longer than the chosen stock for its material.</summary>
-    TooLong,
-
-    TooSmallForRemnant,
-
-    TooLongForRemnant,
-
-    TooFewForFullStock
-}
-
 /// <summary>Parts that cannot be cut from stock held at the time, with the reason.</summary>
 public sealed record UnplacedPart
 {

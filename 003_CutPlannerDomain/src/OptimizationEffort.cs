@@ -1,20 +1,5 @@
 namespace CutPlanner.Domain;
 
-/// <summary>
-/// How hard the optimiser tries to improve on the constructive solution.
-/// </summary>
-public enum OptimizationEffort
-{
-    /// <summary>Constructive solution only — instant, predictable.</summary>
-    Fast,
-
-    Balanced,
-
-    Thorough,
-
-    Maximum
-}
-
 /// <summary>Time budgets for <see cref="OptimizationEffort"/> levels.</summary>
 public static class OptimizationEffortExtensions
 {

@@ -8,5 +8,10 @@ public enum FillStrategy
     /// <summary>
     /// Chooses the fill by knapsack selection rather than first feasible type.
     /// </summary>
-    Knapsack = 1
+    Knapsack = 1,
+    /// <summary>
+    /// The restarts' other strategy: the filler has no knapsack branch for it, so it fills first
+    /// fit, and the seeded order gives the variety.
+    /// </summary>
+    BalancedKnapsack = 2
 }

@@ -101,7 +101,7 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
 
         if (pools.Count == 0)
         {
-            CollectUnplaced(pieces, unplaced, UnplacedReason.NoMatchingStock);
+            CollectUnplaced(pieces, unplaced, UnplacedReason.NoStockForMaterial);
             return;
         }
 
@@ -143,7 +143,7 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
             };
 
             layouts.Add(layout);
-            // Recording the pattern lets the FewestDifferentStocks goal favour repeating it on
+            // Recording the pattern lets the MinimizePatterns goal favour repeating it on
             // later bars.
             knownPatterns.Add(layout.PatternKey);
             chosen.Take();
@@ -173,8 +173,8 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
         foreach (var group in pieces.Where(p => !p.Taken).ToList().GroupBy(p => p.Part))
         {
             var reason = group.Key.Length.Millimetres > longestStock
-                ? UnplacedReason.TooLong
-                : UnplacedReason.InsufficientStock;
+                ? UnplacedReason.LongerThanStock
+                : UnplacedReason.OutOfStock;
             unplaced.Add(new UnplacedPart { Part = group.Key, Quantity = group.Count(), Reason = reason });
         }
     }
@@ -353,11 +353,11 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
 
         return settings.Goal switch
         {
-            OptimizationGoal.UsableRemnants => [preferenceTier, wastePlusRemnant, cuts, stock.Priority, poolIndex],
-            OptimizationGoal.FewestStocks => [preferenceTier, cuts, waste, stock.Priority, poolIndex],
-            OptimizationGoal.FewestCuttings => [preferenceTier, cuttingsPerPart, waste, cuts, stock.Priority, poolIndex],
-            OptimizationGoal.CheapestPlan => [preferenceTier, stock.Price, waste, cuts, stock.Priority, poolIndex],
-            OptimizationGoal.FewestDifferentStocks => [patternPenalty, preferenceTier, waste, cuts, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeRemnants => [preferenceTier, wastePlusRemnant, cuts, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeStockCount => [preferenceTier, cuts, waste, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeCuts => [preferenceTier, cuttingsPerPart, waste, cuts, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeCost => [preferenceTier, stock.Price, waste, cuts, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizePatterns => [patternPenalty, preferenceTier, waste, cuts, stock.Priority, poolIndex],
             // Any other goal ranks by waste, then parts per beam, then stock priority, then a
             // stable pool index.
             _ => [preferenceTier, waste, cuts, stock.Priority, poolIndex],

@@ -19,11 +19,11 @@ public static class PlanObjective
 
         var primary = goal switch
         {
-            OptimizationGoal.UsableRemnants => stats.WasteLength.Millimetres + stats.UsableRemnantLength.Millimetres,
-            OptimizationGoal.FewestStocks => stats.StockCount * 1_000m,
-            OptimizationGoal.FewestCuttings => stats.CutCount * 100m,
-            OptimizationGoal.CheapestPlan => stats.TotalCost,
-            OptimizationGoal.FewestDifferentStocks => stats.PatternCount * 1_000m,
+            OptimizationGoal.MinimizeRemnants => stats.WasteLength.Millimetres + stats.UsableRemnantLength.Millimetres,
+            OptimizationGoal.MinimizeStockCount => stats.StockCount * 1_000m,
+            OptimizationGoal.MinimizeCuts => stats.CutCount * 100m,
+            OptimizationGoal.MinimizeCost => stats.TotalCost,
+            OptimizationGoal.MinimizePatterns => stats.PatternCount * 1_000m,
             _ => stats.WasteLength.Millimetres,
         };
 

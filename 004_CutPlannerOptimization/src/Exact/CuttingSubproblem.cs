@@ -110,10 +110,10 @@ internal sealed class CuttingSubproblem
     {
         return settings.Goal switch
         {
-            OptimizationGoal.MinimumBarCount => _ => 1d,
-            OptimizationGoal.MinimumCost => item => (double)item.Price,
-            OptimizationGoal.MinimumMaterial => item => (double)item.Length.Millimetres,
-            OptimizationGoal.MinimumWaste when !settings.MinUsableRemnant.IsPositive => item => (double)item.Length.Millimetres,
+            OptimizationGoal.MinimizeStockCount => _ => 1d,
+            OptimizationGoal.MinimizeCost => item => (double)item.Price,
+            OptimizationGoal.MinimizeRemnants => item => (double)item.Length.Millimetres,
+            OptimizationGoal.MinimizeWaste when !settings.MinUsableRemnant.IsPositive => item => (double)item.Length.Millimetres,
             _ => null,
         };
     }
