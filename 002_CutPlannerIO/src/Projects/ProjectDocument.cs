@@ -27,7 +27,7 @@ public sealed class SettingsDocument
     /// same way.
     /// </summary>
     public OptimizationGoal Goal { get; set; }
-    public OptimizationEffort Effort { get; set; } = OptimizationEffort.Standard;
+    public OptimizationEffort Effort { get; set; } = OptimizationEffort.Balanced;
     public bool PreferRemnants { get; set; } = true;
     public int? TimeBudgetMilliseconds { get; set; }
     public LengthUnit DisplayUnit { get; set; }
@@ -59,4 +59,18 @@ public sealed class PartDocument
     public decimal AngleRight { get; set; } = 90m;
     public string? Label { get; set; }
     public int Priority { get; set; }
+}
+
+public sealed class StockDocument
+{
+    public decimal Length { get; set; }
+    /// <summary>
+    /// Null means unlimited stock.
+    /// </summary>
+    public int? Quantity { get; set; }
+    public decimal Price { get; set; }
+    public int Priority { get; set; }
+    public bool IsRemnant { get; set; }
+    public string? Label { get; set; }
+    public string MaterialId { get; set; } = "default";
 }
