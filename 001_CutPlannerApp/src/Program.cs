@@ -2,7 +2,7 @@ using Avalonia;
 using System;
 using CutPlanner.App.Services;
 using CutPlanner.IO.Projects;
-using TalneTra.Platform.Localization;
+using PkUtils.Platform.Localization;
 
 namespace CutPlanner.App;
 

@@ -25,7 +25,7 @@ public sealed partial class ImportWizardViewModel : ObservableObject
 
     public IReadOnlyList<RoleOption> Roles { get; } =
     [
-        new(ColumnRole.Skip, Strings.ImportSkipColumn),
+        new(ColumnRole.Ignore, Strings.ImportSkipColumn),
         new(ColumnRole.Length, Strings.Length),
         new(ColumnRole.Quantity, Strings.Quantity),
         new(ColumnRole.Label, Strings.Label),
@@ -153,7 +153,7 @@ public sealed partial class ImportWizardViewModel : ObservableObject
                 Title = header is not null && index < header.Count && header[index].Length > 0
                     ? header[index] : string.Format(CultureInfo.CurrentCulture, Strings.ImportColumnNumber, index + 1),
                 Sample = first is not null && index < first.Count ? first[index] : string.Empty,
-                Detected = suggestion.Roles[index] != ColumnRole.Skip,
+                Detected = suggestion.Roles[index] != ColumnRole.Ignore,
                 Role = suggestion.Roles[index],
             };
             row.PropertyChanged += OnColumnChanged;

@@ -1166,7 +1166,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
         {
             var reason = missing.Reason switch
             {
-                UnplacedReason.TooLong => AppStrings.ReasonTooLong,
+                UnplacedReason.LongerThanStock => AppStrings.ReasonTooLong,
                 UnplacedReason.OutOfStock => AppStrings.ReasonOutOfStock,
                 _ => AppStrings.ReasonNoStockForMaterial,
             };

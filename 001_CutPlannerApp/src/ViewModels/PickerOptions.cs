@@ -19,9 +19,9 @@ public static class UnitNames
     /// </summary>
     public static string Abbreviation( LengthUnit unit ) => unit switch
     {
-        LengthUnit.Millimeter => "мм",
-        LengthUnit.Centimeter => "см",
-        LengthUnit.Meter => "м",
+        LengthUnit.Millimetre => "мм",
+        LengthUnit.Centimetre => "см",
+        LengthUnit.Metre => "м",
         LengthUnit.Inch => "\"",
         LengthUnit.Foot => "ft",
         _ => string.Empty
@@ -33,19 +33,19 @@ public static class UnitNames
     /// </summary>
     public static string Describe( OptimizationGoal goal ) => goal switch
     {
-        OptimizationGoal.MinWaste => "Минимум отхода",
-        OptimizationGoal.MinWasteArea => "Минимум остатков",
-        OptimizationGoal.MinStock => "Минимум заготовок",
-        OptimizationGoal.MinCuts => "Минимум резов",
-        OptimizationGoal.MinCost => "Минимум стоимости",
-        OptimizationGoal.MinPatterns => "Минимум схем",
+        OptimizationGoal.MinimizeWaste => "Минимум отхода",
+        OptimizationGoal.MinimizeRemnants => "Минимум остатков",
+        OptimizationGoal.MinimizeStockCount => "Минимум заготовок",
+        OptimizationGoal.MinimizeCuts => "Минимум резов",
+        OptimizationGoal.MinimizeCost => "Минимум стоимости",
+        OptimizationGoal.MinimizePatterns => "Минимум схем",
         _ => goal.ToString()
     };
 
     public static string Describe( OptimizationEffort effort ) => effort switch
     {
         OptimizationEffort.Fast => "Быстро — один проход",
-        OptimizationEffort.Normal => "Обычно — до 0,5 с",
+        OptimizationEffort.Balanced => "Обычно — до 0,5 с",
         OptimizationEffort.Thorough => "Тщательно — до 3 с",
         OptimizationEffort.Maximum => "Максимум — до 15 с",
         _ => effort.ToString()
