@@ -26,7 +26,7 @@ public sealed class SessionStore
 
     /// <summary>The session store in the current user's data.</summary>
     public static SessionStore Default { get; } = new(Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
         "CutPlanner"));
 
     /// <param name="directory">The folder the session is kept in.</param>
