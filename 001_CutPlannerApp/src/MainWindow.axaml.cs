@@ -85,6 +85,18 @@ public partial class MainWindow : Window, IShellServices
 			return;
 		}
 
+		// Ctrl+V pastes parts; a text box being edited keeps its own paste.
+		if ((e.Source is TextBox
+				|| e.Source is Visual source
+					&& source.GetVisualAncestors().OfType<TextBox>().Any()) is false
+			&& e.Key is Key.V && e.KeyModifiers is KeyModifiers.Control
+			&& DataContext is MainWindowViewModel model)
+		{
+			model.PasteCommand.Execute(null);
+			e.Handled = true;
+			return;
+		}
+
 		if (e.Key is Key.F1)
 		{
 			ShowHelp();

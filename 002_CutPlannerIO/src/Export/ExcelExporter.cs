@@ -38,7 +38,7 @@ public static class ExcelExporter
 
     private static void WriteTaskSheet(IXLWorksheet sheet, CuttingTask task, LengthUnit unit)
     {
-        Header(sheet, CutPlanner.IO.Resources.Strings.Parts, CutPlanner.IO.Resources.Strings.Length, CutPlanner.IO.Resources.Strings.Quantity, CutPlanner.IO.Resources.Strings.Label, CutPlanner.IO.Resources.Strings.Material);
+        Header(sheet, CutPlanner.IO.Resources.Strings.Length, CutPlanner.IO.Resources.Strings.Quantity, CutPlanner.IO.Resources.Strings.Label, CutPlanner.IO.Resources.Strings.Material);
         var row = 2;
         foreach (var part in task.Parts)
         {

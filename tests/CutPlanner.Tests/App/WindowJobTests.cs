@@ -68,6 +68,34 @@ public class WindowJobTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task CtrlVPastesPartsButACellBeingEditedKeepsItsOwnPaste()
+    {
+        var window = Open();
+        var model = ModelOf(window);
+        await window.Clipboard!.SetTextAsync("777x2");
+        window.UpdateLayout();
+        var grid = window.FindControl<DataGrid>("PartsGrid")!;
+        grid.SelectedIndex = 0;
+        grid.CurrentColumn = grid.Columns[2];
+        grid.Focus();
+        Assert.True(grid.BeginEdit());
+        window.UpdateLayout();
+        var cell = grid.GetVisualDescendants().OfType<TextBox>().First();
+        cell.Focus();
+        cell.SelectAll();
+
+        window.KeyPress(Key.V, RawInputModifiers.Control, PhysicalKey.V, "v");
+        await TestApplication.WaitFor(() => cell.Text == "777x2");
+        Assert.Equal(3, model.Parts.Count);
+
+        grid.CommitEdit();
+        grid.Focus();
+        window.KeyPress(Key.V, RawInputModifiers.Control, PhysicalKey.V, "v");
+        await TestApplication.WaitFor(() => model.Parts.Count == 4);
+        Assert.Equal(("777", 2), (model.Parts[3].LengthText, model.Parts[3].Quantity));
+    }
+
+    [AvaloniaFact]
     public void F1OpensTheHelpWithItsShortcuts()
     {
         var window = Open();

@@ -27,6 +27,9 @@ public class ExportTests
         using var workbook = new XLWorkbook(path);
         Assert.Equal(["Задание", "Карты", "Список резов", "Сводка", "Остатки", "Закупка"],
             workbook.Worksheets.Select(sheet => sheet.Name));
+        var taskSheet = workbook.Worksheet("Задание");
+        Assert.Equal(("Длина", "Количество"), (taskSheet.Cell(1, 1).GetString(), taskSheet.Cell(1, 2).GetString()));
+        Assert.Equal((2400, 3), (taskSheet.Cell(2, 1).GetValue<int>(), taskSheet.Cell(2, 2).GetValue<int>()));
         Assert.Equal(plan.Layouts.Count + 1, workbook.Worksheet("Карты").LastRowUsed()!.RowNumber());
         Assert.Equal(plan.Layouts.Sum(layout => layout.Parts.Count) + 1,
             workbook.Worksheet("Список резов").LastRowUsed()!.RowNumber());
