@@ -1,4 +1,5 @@
 using Avalonia.Headless.XUnit;
+using CutPlanner.App.Services;
 using CutPlanner.App.ViewModels;
 using CutPlanner.Domain;
 using CutPlanner.IO.Projects;
@@ -197,6 +198,30 @@ public class ViewModelJobTests : IDisposable
         Assert.False(model.CanExport);
         await model.ExportPdf();
         Assert.Equal(AppStrings.WaitForPlan, model.Status);
+    }
+
+    [AvaloniaFact]
+    public async Task FailuresAreWrittenToTheLog()
+    {
+        var logs = folder.File("logs");
+        AppLog.Initialize(logs);
+        try
+        {
+            await Planned();
+            shell.SavePaths.Enqueue(folder.File(Path.Combine("нет такой папки", "карты.pdf")));
+
+            await model.ExportPdfCommand.ExecuteAsync(null);
+
+            Assert.StartsWith("Не удалось выгрузить:", model.Status);
+        }
+        finally
+        {
+            AppLog.Shutdown();
+        }
+
+        var log = File.ReadAllText(Assert.Single(Directory.GetFiles(logs)));
+        Assert.Contains("[WRN] Could not export", log);
+        Assert.Contains("карты.pdf", log);
     }
 
     [AvaloniaFact]
