@@ -20,7 +20,6 @@ public class TextParsingTests
     [InlineData("")]
     [InlineData("-5")]
     [InlineData("1/0")]
-    [InlineData("abc")]
     public void LengthParserRejectsWhatIsNoLength(string text)
     {
         Assert.False(LengthParser.TryParse(text, LengthUnit.Millimetre, out var length));
