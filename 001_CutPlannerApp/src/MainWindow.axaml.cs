@@ -74,9 +74,7 @@ public partial class MainWindow : Window, IShellServices
 	protected override void OnKeyDown(KeyEventArgs e)
 	{
 		// Ctrl+Z undoes a delete; a text box being edited keeps its own undo.
-		if ((e.Source is TextBox
-				|| e.Source is Visual visual
-					&& visual.GetVisualAncestors().OfType<TextBox>().Any()) is false
+		if (IsEditingText(e.Source) is false
 			&& e.Key is Key.Z && e.KeyModifiers is KeyModifiers.Control
 			&& DataContext is MainWindowViewModel { CanUndoDelete: true } viewModel)
 		{
@@ -86,9 +84,7 @@ public partial class MainWindow : Window, IShellServices
 		}
 
 		// Ctrl+V pastes parts; a text box being edited keeps its own paste.
-		if ((e.Source is TextBox
-				|| e.Source is Visual source
-					&& source.GetVisualAncestors().OfType<TextBox>().Any()) is false
+		if (IsEditingText(e.Source) is false
 			&& e.Key is Key.V && e.KeyModifiers is KeyModifiers.Control
 			&& DataContext is MainWindowViewModel model)
 		{
@@ -107,6 +103,12 @@ public partial class MainWindow : Window, IShellServices
 	}
 
 	private void ShowHelp() => new HelpWindow().ShowDialog(this);
+
+	/// <summary>True when the key went to a text box or to something inside one.</summary>
+	private static bool IsEditingText(object? source) =>
+		source is TextBox
+		|| source is Visual visual
+			&& visual.GetVisualAncestors().OfType<TextBox>().Any();
 
 	/// <summary>
 	/// Avalonia's <see cref="DataGrid"/> has no MVVM hook for the current cell, which is what the
