@@ -68,7 +68,7 @@ public class WindowJobTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task CtrlVPastesPartsButACellBeingEditedKeepsItsOwnPaste()
+    public async Task CtrlVAndCtrlZActOnTheTablesButACellBeingEditedKeepsItsOwnPaste()
     {
         var window = Open();
         var model = ModelOf(window);
@@ -93,6 +93,11 @@ public class WindowJobTests : IDisposable
         window.KeyPress(Key.V, RawInputModifiers.Control, PhysicalKey.V, "v");
         await TestApplication.WaitFor(() => model.Parts.Count == 4);
         Assert.Equal(("777", 2), (model.Parts[3].LengthText, model.Parts[3].Quantity));
+
+        model.DeletePartRow(model.Parts[0]);
+        window.KeyPress(Key.Z, RawInputModifiers.Control, PhysicalKey.Z, "z");
+        Assert.Equal(4, model.Parts.Count);
+        Assert.Equal(AppStrings.RowRestored, model.Status);
     }
 
     [AvaloniaFact]
