@@ -42,12 +42,12 @@ public static class PdfExporter
         writer.Line(Format(Strings.PdfStockAndPatterns, stats.StockCount, stats.PatternCount, stats.CutCount));
         writer.Line(Format(Strings.PdfCost, stats.TotalCost.ToString("0.##", CultureInfo.CurrentCulture)));
 
-        var rows = CutListRow.Build(plan);
+        var rows = CutListRow.Build(plan).ToLookup(row => row.Pattern);
         for (var index = 0; index < plan.Layouts.Count; index++)
         {
             var layout = plan.Layouts[index];
             var pattern = CutListRow.PatternName(index);
-            var parts = rows.Where(row => row.Pattern == pattern).ToList();
+            var parts = rows[pattern].ToList();
             // A card is kept on one page: header, strip, summary, the table head and its rows.
             writer.Gap();
             writer.Reserve(LineHeight * (parts.Count + 4) + StripHeight);

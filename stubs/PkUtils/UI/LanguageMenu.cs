@@ -30,15 +30,13 @@ public static class LanguageMenu
             choices.Add((item, name));
             item.Click += async (_, _) =>
             {
-                if (LanguagePreference.ReadName(directory) == name)
-                {
-                    Check(choices, name);
-                    return;
-                }
-
-                LanguagePreference.Write(directory, name);
+                var picked = LanguagePreference.ReadName(directory) != name;
                 Check(choices, name);
-                await changed();
+                if (picked)
+                {
+                    LanguagePreference.Write(directory, name);
+                    await changed();
+                }
             };
             menu.Items.Add(item);
         }
