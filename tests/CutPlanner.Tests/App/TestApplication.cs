@@ -19,6 +19,10 @@ public static class TestApplication
     internal static void PointAtLocalUpdateSite() =>
         Environment.SetEnvironmentVariable(PkUtils.Platform.Updates.PkUtilsSite.AddressVariable, UpdateSite.Address);
 
+    /// <summary>Waits until the plan on screen is the plan of the inputs on screen.</summary>
+    public static Task Planned(CutPlanner.App.ViewModels.MainWindowViewModel model) =>
+        WaitFor(() => !model.IsResultPending && !model.IsCalculating);
+
     /// <summary>Lets the dispatcher run timers and continuations until the condition holds.</summary>
     public static async Task WaitFor(Func<bool> condition, int seconds = 20)
     {

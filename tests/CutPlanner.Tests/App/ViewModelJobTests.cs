@@ -23,7 +23,7 @@ public class ViewModelJobTests : IDisposable
 
     public void Dispose() => folder.Dispose();
 
-    private Task Planned() => TestApplication.WaitFor(() => !model.IsResultPending && !model.IsCalculating);
+    private Task Planned() => TestApplication.Planned(model);
 
     [AvaloniaFact]
     public async Task EditingRowsRecalculatesNamesUnusableRowsAndUndoesDeletes()

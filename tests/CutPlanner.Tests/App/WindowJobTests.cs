@@ -34,16 +34,13 @@ public class WindowJobTests : IDisposable
 
     private static MainWindowViewModel ModelOf(MainWindow window) => (MainWindowViewModel)window.DataContext!;
 
-    private static Task Planned(MainWindowViewModel model) =>
-        TestApplication.WaitFor(() => !model.IsResultPending && !model.IsCalculating);
-
     [AvaloniaFact]
     public async Task FirstStartShowsTheSamplePlanAndTheSessionComesBack()
     {
         var window = Open();
         var model = ModelOf(window);
 
-        await Planned(model);
+        await TestApplication.Planned(model);
         Assert.Equal(AppStrings.HelpHeading, window.Title);
         Assert.True(model.IsSampleProject);
         Assert.True(model.Plan.IsComplete);
