@@ -37,12 +37,13 @@ public static partial class PartTextParser
 {
     /// <summary>
     /// A bare quantity after dashes or spaces counts only before a pieces word or the line end.
-    /// That way "300 мм — полка" keeps its words as the label. Normalize has already turned "×" and
-    /// Cyrillic "х" into "x".
+    /// That way "300 мм — полка" keeps its words as the label. A unit is taken only where no letter
+    /// but the times sign follows, so "1200 монтаж" is 1200 in the default unit. Normalize has
+    /// already turned "×" into "x"; Cyrillic "х", a common slip, is a times sign here, and only here.
     /// </summary>
     [GeneratedRegex(
-        @"^\s*(?<value>\d+(?:[.,]\d+)?(?:\s+\d+/\d+)?|\d+/\d+)(?:\s*(?<unit>мм|mm|см|cm|м|m|in|""|ft))?
-          (?:\s*[x*]\s*(?<qtyMul>\d+)|[-\s]+(?<qtyPlain>\d+)(?=\s*(?:шт|pcs|pieces|$)))?\s*
+        @"^\s*(?<value>\d+(?:[.,]\d+)?(?:\s+\d+/\d+)?|\d+/\d+)(?:\s*(?<unit>мм|mm|см|cm|м|m|in|""|ft|')(?![\p{L}-[xXхХ]]))?
+          (?:\s*[xх*]\s*(?<qtyMul>\d+)|[-\s]+(?<qtyPlain>\d+)(?=\s*(?:шт|pcs|pieces|$)))?\s*
           (?:шт|pcs|pieces)?\s*(?<label>.*)$",
         RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace | RegexOptions.CultureInvariant)]
     private static partial Regex FreeTextPattern();

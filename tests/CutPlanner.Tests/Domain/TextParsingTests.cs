@@ -31,11 +31,12 @@ public class TextParsingTests
     {
         var text = string.Join("\n",
             "1200x4", "1200 4 шт", "300 мм — полка", "2,5 м x 10", "2400 Балка",
-            "", "500\t2\tСтойка\tсталь", "650;3;Ригель", "полка без длины", "700\tмного");
+            "", "500\t2\tСтойка\tсталь", "650;3;Ригель", "полка без длины", "700\tмного",
+            "1200 монтаж", "2мх3 хлыст", "10' полка", "400\t1\tВерх\tхром");
 
         var lines = PartTextParser.Parse(text, LengthUnit.Millimetre);
 
-        Assert.Equal(9, lines.Count);
+        Assert.Equal(13, lines.Count);
         Assert.Equal((1200m, 4, (string?)null), Describe(lines[0]));
         Assert.Equal((1200m, 4, (string?)null), Describe(lines[1]));
         Assert.Equal((300m, 1, "полка"), Describe(lines[2]));
@@ -48,6 +49,13 @@ public class TextParsingTests
         Assert.Equal(ParseError.NoLength, lines[7].Error);
         Assert.Equal("полка без длины", lines[7].Source);
         Assert.Equal(ParseError.InvalidQuantity, lines[8].Error);
+        // A label's first letters are no unit, the Cyrillic "х" is a times sign only between a
+        // length and a quantity, and the apostrophe is feet.
+        Assert.Equal((1200m, 1, "монтаж"), Describe(lines[9]));
+        Assert.Equal((2000m, 3, "хлыст"), Describe(lines[10]));
+        Assert.Equal((3048m, 1, "полка"), Describe(lines[11]));
+        Assert.Equal((400m, 1, "Верх"), Describe(lines[12]));
+        Assert.Equal("хром", lines[12].Part!.MaterialId);
     }
 
     private static (decimal, int, string?) Describe(ParsedLine line)
