@@ -59,6 +59,13 @@ public static class ProjectFile
         if (document is null)
             throw new ProjectFormatException(Strings.ProjectFileEmpty);
 
+        // A section that is the JSON literal null is damage as well, named by its path.
+        var nullSection = document.Settings is null ? "settings" : document.Materials is null ? "materials"
+            : document.Parts is null ? "parts" : document.Stock is null ? "stock" : null;
+        if (nullSection is not null)
+            throw new ProjectFormatException(string.Format(CultureInfo.CurrentCulture,
+                Strings.ProjectFileDamaged, $"$.{nullSection}: null"));
+
         // A newer file is refused instead of loaded. The serializer silently skips properties it
         // does not know, so the settings such a file adds would be lost on the next save.
         if (document.SchemaVersion > 1)

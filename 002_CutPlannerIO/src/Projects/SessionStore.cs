@@ -1,3 +1,4 @@
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -47,8 +48,8 @@ public sealed class SessionStore
         // The project file is written before the metadata. If writing stops between the two, the
         // next load pairs the new task with the previous metadata, or with the defaults if there
         // was none.
-        File.WriteAllText(Path.Combine(Directory, ProjectFileName), ProjectFile.Serialize(state.Task));
-        File.WriteAllText(
+        WriteReplacing(Path.Combine(Directory, ProjectFileName), ProjectFile.Serialize(state.Task));
+        WriteReplacing(
             Path.Combine(Directory, MetadataFileName),
             JsonSerializer.Serialize(new Metadata(state.ProjectPath, state.IsSample,
                 state.HasUnsavedChanges), Options));
@@ -102,6 +103,22 @@ public sealed class SessionStore
             if (File.Exists(path))
                 File.Delete(path);
         }
+    }
+
+    /// <summary>
+    /// Writes a temporary file to disk and only then moves it over <paramref name="path"/>, so a
+    /// crash or a power cut mid-write leaves the previous file whole.
+    /// </summary>
+    private static void WriteReplacing(string path, string contents)
+    {
+        var temporary = path + ".tmp";
+        using (var stream = new FileStream(temporary, FileMode.Create, FileAccess.Write))
+        {
+            stream.Write(Encoding.UTF8.GetBytes(contents));
+            stream.Flush(flushToDisk: true);
+        }
+
+        File.Move(temporary, path, overwrite: true);
     }
 
     private Metadata ReadMetadata()
