@@ -36,10 +36,10 @@ internal static class PlanBuilder
         var usableRemnant = settings.MinUsableRemnant.IsPositive && afterLastCut >= settings.MinUsableRemnant ? afterLastCut : Length.Zero;
 
         // One cut for the leading trim, one between each pair of parts, one to cut off any
-        // leftover.
+        // leftover or, with none, the end trim.
         var cuts = (settings.TrimStart.IsPositive ? 1 : 0)
                    + (parts.Count - 1)
-                   + (waste.IsPositive ? 1 : 0);
+                   + (waste.IsPositive || settings.TrimEnd.IsPositive ? 1 : 0);
 
         // Reported waste includes trims and kerfs; only the usable remnant is excluded. At least
         // one cut is always counted.

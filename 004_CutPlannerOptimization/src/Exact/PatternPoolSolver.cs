@@ -40,9 +40,11 @@ internal sealed class PatternPoolSolver
         // The pool is known to be non-empty here because Solve returns before constructing a
         // solver for an empty pool.
         var first = this.pool[0].Cost;
-        // A common cost is kept only when every pattern costs the same positive amount; the bound
-        // can then be rounded up to a whole number of patterns.
+        // A common cost is kept only when every pattern, and every stock type that pricing may add
+        // a column for, costs the same positive amount; the bound can then be rounded up to a whole
+        // number of patterns.
         commonCost = this.pool.TrueForAll(pattern => Math.Abs(pattern.Cost - first) < Tolerance) && first > Tolerance
+            && problem.Stock.All(stock => Math.Abs(stock.Cost - first) < Tolerance)
             ? first : null;
     }
 
