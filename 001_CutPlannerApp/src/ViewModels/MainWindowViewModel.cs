@@ -837,10 +837,11 @@ public sealed partial class MainWindowViewModel : ObservableObject
                 break;
         }
 
-        // Only settings that change the result refresh the summary and schedule a recalculation.
-        // The cases above merely re-announce derived text.
+        // Only settings that change the result count as edits, refresh the summary and schedule a
+        // recalculation. The cases above merely re-announce derived text.
         if (AffectsCalculation(e.PropertyName))
         {
+            MarkTouched();
             OnPropertyChanged(nameof(SettingsSummary));
             ScheduleRecalculate();
         }

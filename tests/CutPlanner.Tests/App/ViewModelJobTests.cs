@@ -171,6 +171,9 @@ public class ViewModelJobTests : IDisposable
         Assert.Equal(7, model.Parts[0].Quantity);
         Assert.Equal(path, model.ProjectPath);
         Assert.False(model.HasUnsavedChanges);
+
+        model.Kerf = 4;
+        Assert.True(model.HasUnsavedChanges);
     }
 
     [AvaloniaFact]
