@@ -14,7 +14,7 @@ package="$product-$version.zip"
 
 rm -rf "$root" "$here/publish"
 mkdir -p "$root/$product"
-dotnet publish "$here/../../001_CutPlannerApp/CutPlanner.App.csproj" -c Release \
+dotnet publish "$here/../../CutPlanner.App/CutPlanner.App.csproj" -c Release \
   -p:Version="$version" -o "$here/publish" >/dev/null
 # Python's zip keeps the executable bit of the program's file.
 python3 -c 'import shutil, sys; shutil.make_archive(sys.argv[1], "zip", sys.argv[2])' \
