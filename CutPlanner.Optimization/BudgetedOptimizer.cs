@@ -35,8 +35,7 @@ public sealed class BudgetedOptimizer : ICuttingOptimizer
         ArgumentNullException.ThrowIfNull(task);
 
         Stopwatch clock = Stopwatch.StartNew();
-        var first = new FirstFitDecreasingOptimizer(null, FillStrategy.FirstFit);
-        CuttingPlan best = first.Optimize(task, cancellationToken);
+        CuttingPlan best = new FirstFitDecreasingOptimizer(null, FillStrategy.FirstFit).Optimize(task, cancellationToken);
 
         TimeSpan budget = task.Settings.EffectiveBudget;
         if (budget <= TimeSpan.Zero)
@@ -95,9 +94,7 @@ public sealed class BudgetedOptimizer : ICuttingOptimizer
         }
 
         // The deterministic knapsack fill is always considered before the restarts.
-        var incumbent = new FirstFitDecreasingOptimizer(null, FillStrategy.Knapsack);
-        CuttingPlan knapsack = incumbent.Optimize(task, cancellationToken);
-        Consider(knapsack);
+        Consider(new FirstFitDecreasingOptimizer(null, FillStrategy.Knapsack).Optimize(task, cancellationToken));
 
         bool thorough = task.Settings.Effort >= OptimizationEffort.Thorough;
 

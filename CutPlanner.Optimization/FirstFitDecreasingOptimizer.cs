@@ -110,7 +110,7 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
 
         var knownPatterns = new HashSet<string>(StringComparer.Ordinal);
         var remainingPieces = pieces.Count;
-        var untakenSinceCompaction = 0;
+        var takenSinceCompaction = 0;
 
         while (remainingPieces > 0)
         {
@@ -131,15 +131,15 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
             }
 
             var chosen = pick.Value.pool;
-            var fill0 = pick.Value.fill;
+            var bestFill = pick.Value.fill;
             var layout = new CutLayout
             {
                 MaterialId = materialId,
                 Stock = chosen.Stock,
-                Parts = fill0.Placed,
-                Waste = fill0.Waste,
-                UsableRemnant = fill0.UsableRemnant,
-                Cuts = fill0.Cuts,
+                Parts = bestFill.Placed,
+                Waste = bestFill.Waste,
+                UsableRemnant = bestFill.UsableRemnant,
+                Cuts = bestFill.Cuts,
             };
 
             layouts.Add(layout);
@@ -149,22 +149,22 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
             chosen.Take();
             // Indexes refer to the current pieces list, so compaction must only run after they are
             // marked taken.
-            foreach (var index in fill0.PieceIndexes)
+            foreach (var index in bestFill.PieceIndexes)
             {
                 pieces[index].Taken = true;
             }
 
-            remainingPieces -= fill0.PieceIndexes.Count;
+            remainingPieces -= bestFill.PieceIndexes.Count;
 
             // Drop taken pieces from the working list once more than 64 have been taken since the
             // last rebuild and they make up more than half of the list.
-            untakenSinceCompaction += fill0.PieceIndexes.Count;
+            takenSinceCompaction += bestFill.PieceIndexes.Count;
             // Compaction is batched because RemoveAll is linear; doing it per bar would make long
-            // orders quadratic. Despite its name the counter holds taken pieces.
-            if (untakenSinceCompaction > 64 && untakenSinceCompaction * 2 > pieces.Count)
+            // orders quadratic.
+            if (takenSinceCompaction > 64 && takenSinceCompaction * 2 > pieces.Count)
             {
                 pieces.RemoveAll(piece => piece.Taken);
-                untakenSinceCompaction = 0;
+                takenSinceCompaction = 0;
             }
         }
 
@@ -345,22 +345,22 @@ public sealed class FirstFitDecreasingOptimizer : ICuttingOptimizer
         var preferenceTier = settings.PreferRemnants && stock.IsRemnant ? 0m : 1m;
         var waste = fill.Waste.Millimetres;
         // Negated so that more pieces, being lower, ranks better.
-        var cuts = -fill.Count; // more parts per beam is better
+        var negativePartCount = -fill.Count; // more parts per beam is better
         var patternPenalty = knownPatterns.Contains(CutLayout.PatternKeyOf(stock, fill.Placed)) ? 0m : 1m;
         var wastePlusRemnant = fill.Waste.Millimetres + fill.UsableRemnant.Millimetres;
         // Rounded to four places so near-equal ratios tie and fall through to waste.
-        var cuttingsPerPart = Math.Round(fill.Cuts / (decimal)fill.Count, 4);
+        var cutsPerPart = Math.Round(fill.Cuts / (decimal)fill.Count, 4);
 
         return settings.Goal switch
         {
-            OptimizationGoal.MinimizeRemnants => [preferenceTier, wastePlusRemnant, cuts, stock.Priority, poolIndex],
-            OptimizationGoal.MinimizeStockCount => [preferenceTier, cuts, waste, stock.Priority, poolIndex],
-            OptimizationGoal.MinimizeCuts => [preferenceTier, cuttingsPerPart, waste, cuts, stock.Priority, poolIndex],
-            OptimizationGoal.MinimizeCost => [preferenceTier, stock.Price, waste, cuts, stock.Priority, poolIndex],
-            OptimizationGoal.MinimizePatterns => [patternPenalty, preferenceTier, waste, cuts, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeRemnants => [preferenceTier, wastePlusRemnant, negativePartCount, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeStockCount => [preferenceTier, negativePartCount, waste, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeCuts => [preferenceTier, cutsPerPart, waste, negativePartCount, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizeCost => [preferenceTier, stock.Price, waste, negativePartCount, stock.Priority, poolIndex],
+            OptimizationGoal.MinimizePatterns => [patternPenalty, preferenceTier, waste, negativePartCount, stock.Priority, poolIndex],
             // Any other goal ranks by waste, then parts per beam, then stock priority, then a
             // stable pool index.
-            _ => [preferenceTier, waste, cuts, stock.Priority, poolIndex],
+            _ => [preferenceTier, waste, negativePartCount, stock.Priority, poolIndex],
         };
     }
 

@@ -435,7 +435,7 @@ internal sealed class PatternPoolSolver
     {
         var merged = new MergedLengths(rows, restrictions);
         var groupOf = new Dictionary<int, int>();
-        var @group = new List<List<int>>();
+        var groups = new List<List<int>>();
         for (var row = 0; row < rows; row++)
         {
             // Rows that are already covered are left out of pricing, so a new pattern never
@@ -448,25 +448,25 @@ internal sealed class PatternPoolSolver
             var root = merged.Find(row);
             if (!groupOf.TryGetValue(root, out var index))
             {
-                index = @group.Count;
+                index = groups.Count;
                 groupOf[root] = index;
-                @group.Add([]);
+                groups.Add([]);
             }
 
-            @group[index].Add(row);
+            groups[index].Add(row);
         }
 
-        if (@group.Count == 0)
+        if (groups.Count == 0)
         {
             return null;
         }
 
-        var weights = new int[@group.Count];
-        var values = new double[@group.Count];
-        var limits = new int[@group.Count];
-        for (var index = 0; index < @group.Count; index++)
+        var weights = new int[groups.Count];
+        var values = new double[groups.Count];
+        var limits = new int[groups.Count];
+        for (var index = 0; index < groups.Count; index++)
         {
-            foreach (var row in @group[index])
+            foreach (var row in groups[index])
             {
                 weights[index] += problem.Demands[row].Weight;
                 values[index] += duals[row];
@@ -474,7 +474,7 @@ internal sealed class PatternPoolSolver
 
             // A merged group is taken at most once. A single row may repeat up to its residual,
             // clamped to the int range.
-            limits[index] = @group[index].Count > 1 ? 1 : (int)Math.Min(residual[@group[index][0]], int.MaxValue);
+            limits[index] = groups[index].Count > 1 ? 1 : (int)Math.Min(residual[groups[index][0]], int.MaxValue);
         }
 
         var conflicts = Conflicts(restrictions, merged, groupOf);
@@ -500,9 +500,9 @@ internal sealed class PatternPoolSolver
             }
             var counts = new int[rows];
             var pieces = 0;
-            for (var index = 0; index < @group.Count; index++)
+            for (var index = 0; index < groups.Count; index++)
             {
-                foreach (var row in @group[index])
+                foreach (var row in groups[index])
                 {
                     counts[row] += found.Value.Counts[index];
                     pieces += found.Value.Counts[index];
