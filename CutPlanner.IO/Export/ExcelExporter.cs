@@ -1,5 +1,6 @@
 using ClosedXML.Excel;
 using CutPlanner.Domain;
+using CutPlanner.IO.Resources;
 
 namespace CutPlanner.IO.Export;
 
@@ -27,18 +28,18 @@ public static class ExcelExporter
         // Sheets appear in the file in the order they are added here.
         var workbook = new XLWorkbook();
         var unit = task.Settings.DisplayUnit;
-        WriteTaskSheet(workbook.AddWorksheet(CutPlanner.IO.Resources.Strings.SheetTask), task, unit);
-        WriteLayoutsSheet(workbook.AddWorksheet(CutPlanner.IO.Resources.Strings.SheetDiagrams), plan, task, unit);
-        WriteCutListSheet(workbook.AddWorksheet(CutPlanner.IO.Resources.Strings.SheetCutList), plan, task, unit);
-        WriteSummarySheet(workbook.AddWorksheet(CutPlanner.IO.Resources.Strings.SheetSummary), plan, task, unit);
-        WriteRemnantsSheet(workbook.AddWorksheet(CutPlanner.IO.Resources.Strings.SheetRemnants), plan, task, unit);
-        WritePurchaseSheet(workbook.AddWorksheet(CutPlanner.IO.Resources.Strings.SheetPurchasing), plan, task, unit);
+        WriteTaskSheet(workbook.AddWorksheet(Strings.SheetTask), task, unit);
+        WriteLayoutsSheet(workbook.AddWorksheet(Strings.SheetDiagrams), plan, task, unit);
+        WriteCutListSheet(workbook.AddWorksheet(Strings.SheetCutList), plan, task, unit);
+        WriteSummarySheet(workbook.AddWorksheet(Strings.SheetSummary), plan, task, unit);
+        WriteRemnantsSheet(workbook.AddWorksheet(Strings.SheetRemnants), plan, task, unit);
+        WritePurchaseSheet(workbook.AddWorksheet(Strings.SheetPurchasing), plan, task, unit);
         return workbook;
     }
 
     private static void WriteTaskSheet(IXLWorksheet sheet, CuttingTask task, LengthUnit unit)
     {
-        Header(sheet, CutPlanner.IO.Resources.Strings.Length, CutPlanner.IO.Resources.Strings.Quantity, CutPlanner.IO.Resources.Strings.Label, CutPlanner.IO.Resources.Strings.Material);
+        Header(sheet, Strings.Length, Strings.Quantity, Strings.Label, Strings.Material);
         var row = 2;
         foreach (var part in task.Parts)
         {
@@ -51,18 +52,18 @@ public static class ExcelExporter
 
         // Leaves two empty rows between the parts table and the stock section.
         row += 2;
-        sheet.Cell(row, 1).Value = CutPlanner.IO.Resources.Strings.Stock; sheet.Cell(row, 1).Style.Font.Bold = true; row++;
+        sheet.Cell(row, 1).Value = Strings.Stock; sheet.Cell(row, 1).Style.Font.Bold = true; row++;
         // This header is written inline rather than through Header, so it is bold but not frozen;
         // only row 1 stays frozen.
-        sheet.Cell(row, 1).Value = CutPlanner.IO.Resources.Strings.Length; sheet.Cell(row, 2).Value = CutPlanner.IO.Resources.Strings.Quantity; sheet.Cell(row, 3).Value = CutPlanner.IO.Resources.Strings.Price; sheet.Cell(row, 4).Value = CutPlanner.IO.Resources.Strings.Remnant; sheet.Cell(row, 5).Value = CutPlanner.IO.Resources.Strings.Material; sheet.Row(row).Style.Font.Bold = true; row++;
+        sheet.Cell(row, 1).Value = Strings.Length; sheet.Cell(row, 2).Value = Strings.Quantity; sheet.Cell(row, 3).Value = Strings.Price; sheet.Cell(row, 4).Value = Strings.Remnant; sheet.Cell(row, 5).Value = Strings.Material; sheet.Row(row).Style.Font.Bold = true; row++;
         foreach (var stock in task.Stock)
         {
             sheet.Cell(row, 1).Value = stock.Length.To(unit);
             // A null quantity means no limit. The cast gives both branches the XLCellValue type,
             // so a count stays numeric and the text appears otherwise.
-            sheet.Cell(row, 2).Value = stock.Quantity.HasValue ? (XLCellValue)stock.Quantity.Value : CutPlanner.IO.Resources.Strings.Unlimited;
+            sheet.Cell(row, 2).Value = stock.Quantity.HasValue ? (XLCellValue)stock.Quantity.Value : Strings.Unlimited;
             sheet.Cell(row, 3).Value = stock.Price;
-            sheet.Cell(row, 4).Value = stock.IsRemnant ? CutPlanner.IO.Resources.Strings.Yes : CutPlanner.IO.Resources.Strings.No;
+            sheet.Cell(row, 4).Value = stock.IsRemnant ? Strings.Yes : Strings.No;
             sheet.Cell(row, 5).Value = task.DisplayNameFor(stock.MaterialId);
             row++;
         }
@@ -71,7 +72,7 @@ public static class ExcelExporter
 
     private static void WriteLayoutsSheet(IXLWorksheet sheet, CuttingPlan plan, CuttingTask task, LengthUnit unit)
     {
-        Header(sheet, CutPlanner.IO.Resources.Strings.Pattern, CutPlanner.IO.Resources.Strings.Repetitions, CutPlanner.IO.Resources.Strings.Material, CutPlanner.IO.Resources.Strings.StockPiece, CutPlanner.IO.Resources.Strings.Parts, CutPlanner.IO.Resources.Strings.Used, CutPlanner.IO.Resources.Strings.Remnant, CutPlanner.IO.Resources.Strings.Waste);
+        Header(sheet, Strings.Pattern, Strings.Repetitions, Strings.Material, Strings.StockPiece, Strings.Parts, Strings.Used, Strings.Remnant, Strings.Waste);
         var row = 2;
         for (var index = 0; index < plan.Layouts.Count; index++)
         {
@@ -93,7 +94,7 @@ public static class ExcelExporter
 
     private static void WriteCutListSheet(IXLWorksheet sheet, CuttingPlan plan, CuttingTask task, LengthUnit unit)
     {
-        Header(sheet, CutPlanner.IO.Resources.Strings.Pattern, CutPlanner.IO.Resources.Strings.Repetitions, CutPlanner.IO.Resources.Strings.Material, CutPlanner.IO.Resources.Strings.StockPiece, CutPlanner.IO.Resources.Strings.NumberSign, CutPlanner.IO.Resources.Strings.Length, CutPlanner.IO.Resources.Strings.Label, CutPlanner.IO.Resources.Strings.Offset, CutPlanner.IO.Resources.Strings.Stop);
+        Header(sheet, Strings.Pattern, Strings.Repetitions, Strings.Material, Strings.StockPiece, Strings.NumberSign, Strings.Length, Strings.Label, Strings.Offset, Strings.Stop);
         var row = 2;
         // One row per part. A pattern with three parts and five repetitions gives three rows
         // showing 5, not fifteen rows.
@@ -121,22 +122,22 @@ public static class ExcelExporter
         // settings title on row 9. The date is the local time of export.
         var values = new (string Label, XLCellValue Value)[]
         {
-            (CutPlanner.IO.Resources.Strings.UtilizationPercent, stats.UtilizationPercent),
-            (CutPlanner.IO.Resources.Strings.Waste, stats.WasteLength.To(unit)),
-            (CutPlanner.IO.Resources.Strings.WastePercent, stats.WastePercent),
-            (CutPlanner.IO.Resources.Strings.UsableRemnant, stats.UsableRemnantLength.To(unit)),
-            (CutPlanner.IO.Resources.Strings.StockCount, stats.StockCount),
-            (CutPlanner.IO.Resources.Strings.UniquePatterns, stats.PatternCount),
-            (CutPlanner.IO.Resources.Strings.Cost, stats.TotalCost),
+            (Strings.UtilizationPercent, stats.UtilizationPercent),
+            (Strings.Waste, stats.WasteLength.To(unit)),
+            (Strings.WastePercent, stats.WastePercent),
+            (Strings.UsableRemnant, stats.UsableRemnantLength.To(unit)),
+            (Strings.StockCount, stats.StockCount),
+            (Strings.UniquePatterns, stats.PatternCount),
+            (Strings.Cost, stats.TotalCost),
             (string.Empty, string.Empty),
-            (CutPlanner.IO.Resources.Strings.CalculationSettings, string.Empty),
-            (CutPlanner.IO.Resources.Strings.Kerf, settings.Kerf.To(unit)),
-            (CutPlanner.IO.Resources.Strings.TrimLeft, settings.TrimStart.To(unit)),
-            (CutPlanner.IO.Resources.Strings.TrimRight, settings.TrimEnd.To(unit)),
-            (CutPlanner.IO.Resources.Strings.MinimumUsableRemnant, settings.MinUsableRemnant.To(unit)),
-            (CutPlanner.IO.Resources.Strings.Strategy, settings.Goal.ToString()),
-            (CutPlanner.IO.Resources.Strings.Units, unit.ToString()),
-            (CutPlanner.IO.Resources.Strings.CalculationDate, DateTime.Now)
+            (Strings.CalculationSettings, string.Empty),
+            (Strings.Kerf, settings.Kerf.To(unit)),
+            (Strings.TrimLeft, settings.TrimStart.To(unit)),
+            (Strings.TrimRight, settings.TrimEnd.To(unit)),
+            (Strings.MinimumUsableRemnant, settings.MinUsableRemnant.To(unit)),
+            (Strings.Strategy, settings.Goal.ToString()),
+            (Strings.Units, unit.ToString()),
+            (Strings.CalculationDate, DateTime.Now)
         };
         var row = 1;
         foreach (var (label, value) in values)
@@ -153,7 +154,7 @@ public static class ExcelExporter
 
     private static void WriteRemnantsSheet(IXLWorksheet sheet, CuttingPlan plan, CuttingTask task, LengthUnit unit)
     {
-        Header(sheet, CutPlanner.IO.Resources.Strings.Material, CutPlanner.IO.Resources.Strings.RemnantLength, CutPlanner.IO.Resources.Strings.Quantity, CutPlanner.IO.Resources.Strings.FromStock);
+        Header(sheet, Strings.Material, Strings.RemnantLength, Strings.Quantity, Strings.FromStock);
         var row = 2;
         // Only layouts that leave a positive usable remnant are listed. The key uses millimetre
         // values, so equal lengths merge, and includes stock length, so the same remnant cut from
@@ -177,7 +178,7 @@ public static class ExcelExporter
 
     private static void WritePurchaseSheet(IXLWorksheet sheet, CuttingPlan plan, CuttingTask task, LengthUnit unit)
     {
-        Header(sheet, CutPlanner.IO.Resources.Strings.Material, CutPlanner.IO.Resources.Strings.StockPiece, CutPlanner.IO.Resources.Strings.Quantity, CutPlanner.IO.Resources.Strings.Price, CutPlanner.IO.Resources.Strings.Amount);
+        Header(sheet, Strings.Material, Strings.StockPiece, Strings.Quantity, Strings.Price, Strings.Amount);
         var row = 2;
         // Remnant stock is already on hand and is not purchased. Price is part of the key, so the
         // same length at two prices gives two rows.
