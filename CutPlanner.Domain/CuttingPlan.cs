@@ -31,7 +31,7 @@ public sealed record CutLayout
     /// <summary>Offcut too small to be worth keeping — scrap.</summary>
     public required Length Waste { get; init; }
 
-    /// <summary>Remnant at least as long as <see cref="PlanningOptions.MinUsableRemnant"/>, kept as new stock.</summary>
+    /// <summary>Remnant at least as long as <see cref="CuttingSettings.MinUsableRemnant"/>, kept as new stock.</summary>
     public required Length UsableRemnant { get; init; }
 
     /// <summary>Actual operations on the saw.</summary>

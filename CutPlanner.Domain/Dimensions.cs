@@ -26,13 +26,13 @@ public static class LengthUnitExtensions
         LengthUnit.Metre => 1000m,
         LengthUnit.Inch => 25.4m,
         LengthUnit.Foot => 304.8m,
-        _ => throw new System.ArgumentOutOfRangeException(nameof(unit), unit, null),
+        _ => throw new ArgumentOutOfRangeException(nameof(unit), unit, null),
     };
 }
 
 /// <summary>Длина хранится в миллиметрах независимо
 /// от того, в каких единицах пользователь вводил детали.</summary>
-public readonly record struct Length : System.IComparable<Length>
+public readonly record struct Length : IComparable<Length>
 {
     /// <summary>
     /// Nothing is validated, so zero and negative lengths can be built; callers check IsPositive

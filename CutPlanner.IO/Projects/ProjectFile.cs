@@ -68,7 +68,7 @@ public static class ProjectFile
 
         // A newer file is refused instead of loaded. The serializer silently skips properties it
         // does not know, so the settings such a file adds would be lost on the next save.
-        if (document.SchemaVersion > 1)
+        if (document.SchemaVersion > ProjectDocument.CurrentSchemaVersion)
             throw new ProjectFormatException(string.Format(CultureInfo.CurrentCulture,
                 Strings.ProjectFileNewer, document.SchemaVersion));
 
