@@ -189,9 +189,8 @@ public partial class MainWindow : Window, IShellServices
 	/// <summary>Adds the language picker below the help items.</summary>
 	private void AddLanguageMenu(string settingsDirectory)
 	{
-		var menu = (ItemsControl)HelpMenu;
-		menu.Items.Add(new Separator());
-		menu.Items.Add(PkUtils.UI.Controls.LanguageMenu.Create(
+		HelpMenu.Items.Add(new Separator());
+		HelpMenu.Items.Add(PkUtils.UI.Controls.LanguageMenu.Create(
 			settingsDirectory, OfferLanguageRestartAsync));
 	}
 

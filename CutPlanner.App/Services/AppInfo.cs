@@ -48,7 +48,7 @@ public static class AppInfo
             // A blank or whitespace url counts as absent.
             return string.IsNullOrWhiteSpace( link ) ? null : link;
         }
-        catch ( Exception oops ) when ( oops is IOException or JsonException )
+        catch ( Exception exception ) when ( exception is IOException or JsonException )
         {
             return null;
         }

@@ -41,7 +41,7 @@ public static class AppLog
                 .CreateLogger();
             Log.Information( "{App} {Version} started on {Os} / {Runtime}", AppInfo.Name, AppInfo.Version, AppInfo.OperatingSystem, AppInfo.Runtime );
         }
-        catch ( Exception oops ) when ( oops is IOException or UnauthorizedAccessException )
+        catch ( Exception exception ) when ( exception is IOException or UnauthorizedAccessException )
         {
             Log.Logger = Serilog.Core.Logger.None; // logging must never prevent starting the program
         }
@@ -88,7 +88,7 @@ public static class AppLog
         {
             write();
         }
-        catch ( Exception oops ) when ( oops is IOException or ObjectDisposedException )
+        catch ( Exception exception ) when ( exception is IOException or ObjectDisposedException )
         {
         }
     }

@@ -36,7 +36,7 @@ public sealed class HelpViewModel
 
     public string LicenseFileHint => $"Полный текст: {AppInfo.LicensePath}";
 
-    public string Copyright => $"© 2026 ИП Иванов Иван Иванович";
+    public string Copyright => "© 2026 ИП Иванов Иван Иванович";
 
     /// <summary>
     /// This list is built once per instance. The hotkeys themselves are bound elsewhere, so edits

@@ -1222,7 +1222,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
     /// </summary>
     private string DescribeInvalid(string lengthText, int? quantity)
     {
-        if (!CutPlanner.Domain.Text.LengthParser.TryParse(lengthText, Unit, out var parsed))
+        if (!LengthParser.TryParse(lengthText, Unit, out var parsed))
         {
             return string.IsNullOrWhiteSpace(lengthText)
                 ? AppStrings.LengthNotSet

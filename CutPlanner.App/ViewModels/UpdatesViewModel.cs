@@ -60,9 +60,9 @@ public sealed partial class UpdatesViewModel : ObservableObject
             // A check that finds nothing also clears a notice left from an earlier check.
             Notice = found is null ? null : $"Вышла версия {found.Version}.";
         }
-        catch ( UpdateException oops )
+        catch ( UpdateException exception )
         {
-            AppLog.Warning( oops, "Update check failed" );
+            AppLog.Warning( exception, "Update check failed" );
         }
     }
 
@@ -99,17 +99,17 @@ public sealed partial class UpdatesViewModel : ObservableObject
             // handed on to the restart.
             shell.Restart( restart );
         }
-        catch ( UpdateException oops )
+        catch ( UpdateException exception )
         {
-            AppLog.Warning( oops, "Update failed" );
+            AppLog.Warning( exception, "Update failed" );
             // The download notice is cleared so a failed install does not leave a stale percentage
             // on screen.
             Notice = null;
-            await shell.ShowMessageAsync( "Обновление не установлено", oops.Error switch
+            await shell.ShowMessageAsync( "Обновление не установлено", exception.Error switch
             {
                 UpdateError.NoConnection => "Не удалось связаться с сайтом. Проверьте подключение к интернету.",
                 UpdateError.Refused or UpdateError.UnsupportedFormat => "Обновление не прошло проверку подлинности и не будет установлено.",
-                _ => "Не удалось установить обновление: " + oops.Message
+                _ => "Не удалось установить обновление: " + exception.Message
             } );
         }
     }
