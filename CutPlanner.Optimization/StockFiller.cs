@@ -233,9 +233,9 @@ internal static class StockFiller
             // Splits a count into chunks of 1, 2, 4 and so on, then a remainder. Any quantity from
             // 0 to the count can be made from these chunks. For example, a count of 10 gives
             // chunks of 1, 2, 4 and 3.
-            for (var piece = 1; remaining > 0; piece *= 2)
+            for (var chunk = 1; remaining > 0; chunk *= 2)
             {
-                var take = Math.Min(piece, remaining);
+                var take = Math.Min(chunk, remaining);
                 items.Add(new(group, take, take * weight));
                 remaining -= take;
             }

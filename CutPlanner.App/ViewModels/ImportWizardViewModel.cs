@@ -37,7 +37,7 @@ public sealed partial class ImportWizardViewModel : ObservableObject
     ];
 
     public IReadOnlyList<UnitOption> Units { get; } = Enum.GetValues<LengthUnit>()
-        .Select(e => new UnitOption(e, UnitNames.Abbreviation(e))).ToList();
+        .Select(unit => new UnitOption(unit, UnitNames.Abbreviation(unit))).ToList();
 
     public IReadOnlyList<TargetOption> Targets { get; } =
     [

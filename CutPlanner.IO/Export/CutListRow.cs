@@ -48,7 +48,7 @@ public sealed record CutListRow
     public string? Label { get; init; }
 
     /// <summary>
-    /// Gets the stock offset at the part end.
+    /// Gets the part's offset from the stock beginning.
     /// </summary>
     public required Length Offset { get; init; }
 
