@@ -111,7 +111,7 @@ public sealed partial class MainWindowViewModel : ObservableObject
     // then hiding it again reads as a flicker. It appears only when the work is already slow.
     private static readonly TimeSpan BusyIndicatorDelay = TimeSpan.FromMilliseconds(250);
     private static readonly IReadOnlyList<FileFilter> ProjectFilters =
-        [new(AppStrings.ProjectFileType, "*.cutplan")];
+        [new(AppStrings.ProjectFileType, "*" + ProjectFile.Extension)];
     private static readonly IReadOnlyList<FileFilter> TableFilters =
         [
             new(AppStrings.TableFileType, "*.xlsx", "*.xlsm", "*.csv", "*.txt"),
